@@ -1,0 +1,8 @@
+namespace VSafe_Agent.Classes
+{
+    public enum AppEnvironment
+    {
+        Producao,
+        Homologacao
+    }
+}

@@ -138,17 +138,15 @@ namespace VSafe_Agent.Windows
             lblTestStatus.Text = "Testando conexão com o servidor...";
             lblTestStatus.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(100, 116, 139));
 
-            // The test writes the form values straight into the shared NetworkSettings instance
-            // without calling Save, so they stay in memory after the test even if the dialog is
-            // then cancelled.
-            var settings = NetworkSettings.Instance;
+            // The test fills its own NetworkSettings with the form values, so the shared instance
+            // keeps the saved values until Save, even if the dialog is then cancelled.
+            var settings = new NetworkSettings();
 
             // Aplicar as configurações temporariamente para o teste
             settings.UseProxy = rbUseProxy.IsChecked == true;
             settings.ProxyHost = txtProxyHost.Text.Trim();
-            // Non-numeric or empty port text falls back to 8080; a parsed value is not
-            // range-checked, so 0 or 70000 passes through.
-            if (int.TryParse(txtProxyPort.Text.Trim(), out int port))
+            // Non-numeric or empty port text, or a port outside 1-65535, falls back to 8080.
+            if (int.TryParse(txtProxyPort.Text.Trim(), out int port) && port > 0 && port <= 65535)
             {
                 settings.ProxyPort = port;
             }
@@ -234,8 +232,8 @@ namespace VSafe_Agent.Windows
                 settings.ProxyHost = txtProxyHost.Text.Trim();
 
                 // Same 8080 fallback as the connection test, so a test and a save on the same
-                // input store the same port.
-                if (int.TryParse(txtProxyPort.Text.Trim(), out int port))
+                // input use the same port.
+                if (int.TryParse(txtProxyPort.Text.Trim(), out int port) && port > 0 && port <= 65535)
                 {
                     settings.ProxyPort = port;
                 }

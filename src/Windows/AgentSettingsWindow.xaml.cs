@@ -195,13 +195,8 @@ namespace VSafe_Agent.Windows
             lblServiceStatus.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(245, 158, 11));
             HelperClass.Log("AgentSettings", "Ação do Usuário: Clique em 'Reiniciar Serviço'. Iniciando processo de reinício do VSafeAgentService...");
 
-            bool success = false;
-            // RestartService blocks, so it runs off the UI thread; success is written inside the
-            // lambda and read only after the await.
-            await Task.Run(() => 
-            {
-                success = ServiceManager.RestartService();
-            });
+            // RestartService blocks, so it runs off the UI thread.
+            bool success = await Task.Run(() => ServiceManager.RestartService());
 
             // Short pause before re-reading service status, so the label does not catch the
             // service mid-transition.
